@@ -37,12 +37,15 @@ namespace ExceptionTrackerDialog
 
         private void send()
         {
-            WebClient client = new WebClient();
-            NameValueCollection parameters = new NameValueCollection();
-            client.Headers.Add("User-Agent", "ETDialog-CLIENT_KEY_PLACEHOLDER");
-            parameters.Add("apikey", ExceptionTrackerDialogCore.InternalCore.ApiKey);
-            parameters.Add("report", ReportGenerator.generateReport(tv,ReportGenerator.ReportFormat.xml));
-            byte[] bytesRead = client.UploadValues(ExceptionTrackerDialogCore.AssembleServerAdress(), "POST", parameters);
+            byte[] bytesRead;
+            using (WebClient client = new WebClient())
+            {
+                NameValueCollection parameters = new NameValueCollection();
+                client.Headers.Add("User-Agent", "ETDialog-CLIENT_KEY_PLACEHOLDER");
+                parameters.Add("apikey", ExceptionTrackerDialogCore.InternalCore.ApiKey);
+                parameters.Add("report", ReportGenerator.generateReport(tv,ReportGenerator.ReportFormat.xml));
+                bytesRead = client.UploadValues(ExceptionTrackerDialogCore.AssembleServerAdress(), "POST", parameters);
+            }
             // Decodes with the machine's default ANSI code page, not with the encoding of the
             // reply.
             string response = System.Text.Encoding.Default.GetString(bytesRead);

@@ -158,14 +158,19 @@ namespace ExceptionTrackerDialog
         }
 
         /// <summary>
-        /// In text format the &lt;exceptions&gt; wrapper is still written around the plain-text
-        /// exception lines.
+        /// In XML format the &lt;exceptions&gt; wrapper is written around the exception blocks.
         /// </summary>
         private static void generateExceptionSection()
         {
-            exceptionString += "<exceptions>";
+            if (format == ReportFormat.xml)
+            {
+                exceptionString += "<exceptions>";
+            }
             GetException(ExceptionTrackerDialogCore.InternalCore.Exception, true,i);
-            exceptionString += "</exceptions>";
+            if (format == ReportFormat.xml)
+            {
+                exceptionString += "</exceptions>";
+            }
         }
 
         /// <summary>
@@ -218,19 +223,18 @@ namespace ExceptionTrackerDialog
             
 
             // Only the top-level exception reports its TargetSite; inner ones print "-".
-            // TargetSite can be null, for example on an exception that was never thrown, and then
-            // .Name fails.
+            // TargetSite is null on an exception that was never thrown, and then the name is empty.
             if (isTopLevel)
             {
                 if (format == ReportFormat.xml)
                 {
-                    exceptionString += "<targetsite>" + ex.TargetSite.Name + "</targetsite>" + Environment.NewLine;   
+                    exceptionString += "<targetsite>" + CheckXmlResponseString(ex.TargetSite?.Name) + "</targetsite>" + Environment.NewLine;   
                 }
                 else
                 {
                     // This text-format line is escaped with XML entities, so the method name shows
                     // with & and < written as entities.
-                    exceptionString += "Target Site/Method: " + CheckXmlResponseString(ex.TargetSite.Name) + Environment.NewLine;   
+                    exceptionString += "Target Site/Method: " + CheckXmlResponseString(ex.TargetSite?.Name) + Environment.NewLine;   
                 }
             }
             else if (format == ReportFormat.xml)
@@ -320,8 +324,7 @@ namespace ExceptionTrackerDialog
             {
                 if (format == ReportFormat.xml)
                 {
-                    // Unlike the assembly names, process entries go into the XML without escaping.
-                    prozesse += "<process>" + item + "</process>" + Environment.NewLine;
+                    prozesse += "<process>" + CheckXmlResponseString(item) + "</process>" + Environment.NewLine;
                 }
                 else
                 {
@@ -437,7 +440,7 @@ namespace ExceptionTrackerDialog
         }
 
         /// <summary>
-        /// Computer and user names come first, unescaped, followed by every checked entry under
+        /// Computer and user names come first, escaped in XML, followed by every checked entry under
         /// Machine, including the processor and memory entries also shown in Hardware. The XML tags
         /// are written even when no "System" node exists.
         /// </summary>
@@ -447,8 +450,8 @@ namespace ExceptionTrackerDialog
             if (format == ReportFormat.xml)
             {
                 machine += "<machine>";
-                machine += "<computername>" + ExceptionTrackerDialogCore.InternalCore.Track.OperatingSystem.ComputerName + "</computername>" + Environment.NewLine;
-                machine += "<user>" + ExceptionTrackerDialogCore.InternalCore.Track.OperatingSystem.CurrentUser + "</user>" + Environment.NewLine;
+                machine += "<computername>" + CheckXmlResponseString(ExceptionTrackerDialogCore.InternalCore.Track.OperatingSystem.ComputerName) + "</computername>" + Environment.NewLine;
+                machine += "<user>" + CheckXmlResponseString(ExceptionTrackerDialogCore.InternalCore.Track.OperatingSystem.CurrentUser) + "</user>" + Environment.NewLine;
                 machine += "<col>";
             }
             else
@@ -491,14 +494,14 @@ namespace ExceptionTrackerDialog
         #endregion
 
         /// <summary>
-        /// Name and version are inserted into the XML as they are, without escaping.
+        /// Name and version are escaped in the XML.
         /// </summary>
         private static string generateApplicationSection()
         {
             string application = string.Empty;
             if (format == ReportFormat.xml)
             {
-                application += "<app><programm>" + ExceptionTrackerDialogCore.InternalCore.ApplicationName + "</programm><version>" + ExceptionTrackerDialogCore.InternalCore.ApplicationVersion + "</version></app>";
+                application += "<app><programm>" + CheckXmlResponseString(ExceptionTrackerDialogCore.InternalCore.ApplicationName) + "</programm><version>" + CheckXmlResponseString(ExceptionTrackerDialogCore.InternalCore.ApplicationVersion) + "</version></app>";
             }
             else
             {

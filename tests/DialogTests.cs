@@ -36,6 +36,14 @@ namespace ExceptionTrackerDialog.Tests
             Assert.Contains("Prozessor = ", report);
             Assert.Contains("TotalPhysicalMemory = ", report);
             Assert.DoesNotContain(uncheckedEntry, report);
+
+            // An exception that was never thrown has no TargetSite.
+            WithDialog("key", "http://127.0.0.1:1", form =>
+            {
+                Get<Button>(form, "btnReport").PerformClick();
+                report = Get<TextBox>(form, "txtReport").Text;
+            }, new InvalidOperationException("Nie geworfen"));
+            Assert.Contains("Message: Nie geworfen", report);
         }
 
         [Fact]
@@ -65,9 +73,10 @@ namespace ExceptionTrackerDialog.Tests
 
         /// <summary>
         /// Sets the core up, opens the dialog for a caught exception with an inner one, runs the
-        /// action once the dialog is shown and closes it.
+        /// action once the dialog is shown and closes it. The exception is thrown inside a lambda,
+        /// whose method name holds '&lt;' and '&gt;'; an unthrown exception is opened instead where given.
         /// </summary>
-        private void WithDialog(string apiKey, string serverAddress, Action<Form> whileShown)
+        private void WithDialog(string apiKey, string serverAddress, Action<Form> whileShown, Exception unthrown = null)
         {
             ExceptionTrackerDialogCore core = new ExceptionTrackerDialogCore(apiKey, "Testanwendung", "1.0", "Tester", serverAddress);
             Exception error = null;
@@ -80,12 +89,16 @@ namespace ExceptionTrackerDialog.Tests
             };
             try
             {
-                try { int.Parse("keine Zahl"); }
-                catch (FormatException inner) { throw new InvalidOperationException("Äußerer Fehler", inner); }
+                Action load = () =>
+                {
+                    try { int.Parse("keine Zahl"); }
+                    catch (FormatException inner) { throw new InvalidOperationException("Äußerer Fehler", inner); }
+                };
+                load();
             }
             catch (Exception ex)
             {
-                core.ShowDialog(ex);
+                core.ShowDialog(unthrown ?? ex);
             }
             if (error != null)
                 throw new Exception("Fehler im geöffneten Dialog", error);
