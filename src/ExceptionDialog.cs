@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.ComponentModel;
 using System.Diagnostics;
 using System.Globalization;
@@ -76,7 +77,13 @@ namespace ExceptionTrackerDialog
                 region = RegionInfo.CurrentRegion.DisplayName,
                 etversion = typeof(ExceptionDialog).Assembly.GetName().Version.ToString()
             };
-            track.Prozesse = Process.GetProcesses().Select(p => p.ProcessName).ToList();
+            // A process that ends while the list is read has no name any more and is left out.
+            track.Prozesse = new List<string>();
+            foreach (Process process in Process.GetProcesses())
+            {
+                try { track.Prozesse.Add(process.ProcessName); }
+                catch (InvalidOperationException) { }
+            }
             track.Assemblies = AppDomain.CurrentDomain.GetAssemblies().Select(a => a.FullName).ToList();
             track.OperatingSystem = new ExceptionTrackerTrack.Betriebssystem
             {
