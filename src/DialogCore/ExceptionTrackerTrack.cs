@@ -19,13 +19,6 @@ namespace ExceptionTrackerDialog.DialogCore
         /// </summary>
         public ExceptionTrackerTrack()
         {
-            Exception        exc = new Exception();
-
-            Betriebssystem   os   = new Betriebssystem();
-            Hardware         hw   = new Hardware();
-            ExceptionTracker et   = new ExceptionTracker();
-
-           
             exception       = new List<Ex>();
             SystemPropertys = new List<DataItem>();
         }
