@@ -75,7 +75,7 @@ namespace ExceptionTrackerDialog
             // Its return value is discarded, so this call leaves the output unchanged.
             if (format == ReportFormat.xml)
             {
-                CheckXmlResponseString(ExceptionTrackerDialogCore.InternalCore.Track.et.ExceptionDescriptionByUser);
+                EscapeXmlString(ExceptionTrackerDialogCore.InternalCore.Track.et.ExceptionDescriptionByUser);
             }
 
             return output.ToString();
@@ -95,7 +95,7 @@ namespace ExceptionTrackerDialog
             output.Append(string.Format("<time>{0}</time>", ExceptionTrackerDialogCore.InternalCore.Track.et.time) + Environment.NewLine);
             output.Append(string.Format("<region>{0}</region>", ExceptionTrackerDialogCore.InternalCore.Track.et.region) + Environment.NewLine);
             output.Append(string.Format("<etversion>{0}</etversion>", ExceptionTrackerDialogCore.InternalCore.Track.et.etversion) + Environment.NewLine);
-            output.Append(string.Format("<ExceptionDescriptionByUser>{0}</ExceptionDescriptionByUser>", CheckXmlResponseString(ExceptionTrackerDialogCore.InternalCore.Track.et.ExceptionDescriptionByUser)) + Environment.NewLine);
+            output.Append(string.Format("<ExceptionDescriptionByUser>{0}</ExceptionDescriptionByUser>", EscapeXmlString(ExceptionTrackerDialogCore.InternalCore.Track.et.ExceptionDescriptionByUser)) + Environment.NewLine);
             output.Append("</et>");
             output.AppendLine("{application}"); 
             output.AppendLine("{exception}");
@@ -228,13 +228,13 @@ namespace ExceptionTrackerDialog
             {
                 if (format == ReportFormat.xml)
                 {
-                    exceptionString += "<targetsite>" + CheckXmlResponseString(ex.TargetSite?.Name) + "</targetsite>" + Environment.NewLine;   
+                    exceptionString += "<targetsite>" + EscapeXmlString(ex.TargetSite?.Name) + "</targetsite>" + Environment.NewLine;   
                 }
                 else
                 {
                     // This text-format line is escaped with XML entities, so the method name shows
                     // with & and < written as entities.
-                    exceptionString += "Target Site/Method: " + CheckXmlResponseString(ex.TargetSite?.Name) + Environment.NewLine;   
+                    exceptionString += "Target Site/Method: " + EscapeXmlString(ex.TargetSite?.Name) + Environment.NewLine;   
                 }
             }
             else if (format == ReportFormat.xml)
@@ -248,7 +248,7 @@ namespace ExceptionTrackerDialog
                 
             if (format == ReportFormat.xml)
             {
-                exceptionString += "<message>" + CheckXmlResponseString(ex.Message) + "</message>" + Environment.NewLine;
+                exceptionString += "<message>" + EscapeXmlString(ex.Message) + "</message>" + Environment.NewLine;
             }
             else
             {
@@ -260,7 +260,7 @@ namespace ExceptionTrackerDialog
             {
                 // The escape helper turns a null StackTrace into an empty string; the text branch
                 // concatenates null, which also prints nothing.
-                exceptionString += "<stacktrace>" + CheckXmlResponseString(ex.StackTrace) + "</stacktrace>" + Environment.NewLine;
+                exceptionString += "<stacktrace>" + EscapeXmlString(ex.StackTrace) + "</stacktrace>" + Environment.NewLine;
             }
             else
             {
@@ -296,7 +296,7 @@ namespace ExceptionTrackerDialog
             {
                 if (format == ReportFormat.xml)
                 {
-                    assemblies += "<assembly>" + CheckXmlResponseString(item) + "</assembly>" + Environment.NewLine;
+                    assemblies += "<assembly>" + EscapeXmlString(item) + "</assembly>" + Environment.NewLine;
                 }
                 else
                 {
@@ -324,7 +324,7 @@ namespace ExceptionTrackerDialog
             {
                 if (format == ReportFormat.xml)
                 {
-                    prozesse += "<process>" + CheckXmlResponseString(item) + "</process>" + Environment.NewLine;
+                    prozesse += "<process>" + EscapeXmlString(item) + "</process>" + Environment.NewLine;
                 }
                 else
                 {
@@ -370,7 +370,7 @@ namespace ExceptionTrackerDialog
                             {
                                 if (format == ReportFormat.xml)
                                 {
-                                    opsystem += string.Format("<item>{0}</item><value>{1}</value>", CheckXmlResponseString(subitem.Text.Split('=')[0].Trim()), CheckXmlResponseString(subitem.Text.Split('=')[1].Trim())) + Environment.NewLine;
+                                    opsystem += string.Format("<item>{0}</item><value>{1}</value>", EscapeXmlString(subitem.Text.Split('=')[0].Trim()), EscapeXmlString(subitem.Text.Split('=')[1].Trim())) + Environment.NewLine;
                                 }
                                 else
                                 {
@@ -418,7 +418,7 @@ namespace ExceptionTrackerDialog
                                 {
                                     if (format == ReportFormat.xml)
                                     {
-                                        hardware += string.Format("<item>{0}</item><value>{1}</value>", CheckXmlResponseString(hard.Text.Split('=')[0].Trim()), CheckXmlResponseString(hard.Text.Split('=')[1].Trim())) + Environment.NewLine;
+                                        hardware += string.Format("<item>{0}</item><value>{1}</value>", EscapeXmlString(hard.Text.Split('=')[0].Trim()), EscapeXmlString(hard.Text.Split('=')[1].Trim())) + Environment.NewLine;
                                     }
                                     else
                                     {
@@ -450,8 +450,8 @@ namespace ExceptionTrackerDialog
             if (format == ReportFormat.xml)
             {
                 machine += "<machine>";
-                machine += "<computername>" + CheckXmlResponseString(ExceptionTrackerDialogCore.InternalCore.Track.OperatingSystem.ComputerName) + "</computername>" + Environment.NewLine;
-                machine += "<user>" + CheckXmlResponseString(ExceptionTrackerDialogCore.InternalCore.Track.OperatingSystem.CurrentUser) + "</user>" + Environment.NewLine;
+                machine += "<computername>" + EscapeXmlString(ExceptionTrackerDialogCore.InternalCore.Track.OperatingSystem.ComputerName) + "</computername>" + Environment.NewLine;
+                machine += "<user>" + EscapeXmlString(ExceptionTrackerDialogCore.InternalCore.Track.OperatingSystem.CurrentUser) + "</user>" + Environment.NewLine;
                 machine += "<col>";
             }
             else
@@ -472,7 +472,7 @@ namespace ExceptionTrackerDialog
                             {
                                 if (format == ReportFormat.xml)
                                 {
-                                    machine += string.Format("<item>{0}</item><value>{1}</value>", CheckXmlResponseString(subitem.Text.Split('=')[0].Trim()), CheckXmlResponseString(subitem.Text.Split('=')[1].Trim())) + Environment.NewLine;   
+                                    machine += string.Format("<item>{0}</item><value>{1}</value>", EscapeXmlString(subitem.Text.Split('=')[0].Trim()), EscapeXmlString(subitem.Text.Split('=')[1].Trim())) + Environment.NewLine;   
                                 }
                                 else
                                 {
@@ -501,7 +501,7 @@ namespace ExceptionTrackerDialog
             string application = string.Empty;
             if (format == ReportFormat.xml)
             {
-                application += "<app><programm>" + CheckXmlResponseString(ExceptionTrackerDialogCore.InternalCore.ApplicationName) + "</programm><version>" + CheckXmlResponseString(ExceptionTrackerDialogCore.InternalCore.ApplicationVersion) + "</version></app>";
+                application += "<app><programm>" + EscapeXmlString(ExceptionTrackerDialogCore.InternalCore.ApplicationName) + "</programm><version>" + EscapeXmlString(ExceptionTrackerDialogCore.InternalCore.ApplicationVersion) + "</version></app>";
             }
             else
             {
@@ -518,7 +518,7 @@ namespace ExceptionTrackerDialog
         /// twice. German umlauts and ß become numeric references. Null or empty input returns an
         /// empty string.
         /// </summary>
-        private static string CheckXmlResponseString(string input)
+        private static string EscapeXmlString(string input)
         {
             string output = string.Empty;
             if (!string.IsNullOrEmpty(input))
